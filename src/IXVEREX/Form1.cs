@@ -58,11 +58,11 @@ namespace BridaLia
 			InitializeComponent();
 			CellSize = 50;
 
-			openFileDialog1.InitialDirectory = 
-				Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + 
-				"\\crosswords";
+			openFileDialog1.InitialDirectory = Path.Combine(
+				Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), 
+				"crosswords");
 
-			openFileDialog1.FileName = openFileDialog1.InitialDirectory + "\\14x14.fcp";
+			openFileDialog1.FileName = Path.Combine(openFileDialog1.InitialDirectory, "14x14.fcp");
 		}
 
 		private bool IsControlExists(string s)
@@ -350,9 +350,9 @@ namespace BridaLia
 									p.Location = new Point(iCol * CellSize, iRow * CellSize);
 									p.Name = s;
 									p.SizeMode = PictureBoxSizeMode.StretchImage;
-									p.Image = new Bitmap(
-										Path.GetDirectoryName(openFileDialog1.FileName) + 
-										"\\" + xmlPlacesElements[i].ChildNodes[2].InnerText);
+									p.Image = new Bitmap(Path.Combine(
+										Path.GetDirectoryName(openFileDialog1.FileName), 
+										xmlPlacesElements[i].ChildNodes[2].InnerText));
 									p.MouseMove += new MouseEventHandler(this.Cell_MouseMove);
 
 									CWCells[iCol + iRow * ColCount] = new CWCell(
