@@ -169,6 +169,34 @@ namespace BridaLia.Tests
 			Assert.IsFalse(((Panel)FieldOf(form, "paPb")).Visible);
 		}
 
+		[Test]
+		public void ArrowHeadsPointAlongTheirWords()
+		{
+			Bitmap across = Paint(Cell(2, 2)); // HOUSE's H, its clue on the left
+			Bitmap down = Paint(Cell(3, 2));   // OWL's O, its clue above
+			Assert.IsTrue(IsBlack(across, 11, 25), "across: head to the right");
+			Assert.IsFalse(IsBlack(across, 7, 30), "across: no head below");
+			Assert.IsTrue(IsBlack(down, 25, 11), "down: head below");
+			Assert.IsFalse(IsBlack(down, 30, 7), "down: no head to the right");
+		}
+
+		// The cell as its own Paint handler draws it.
+		private Bitmap Paint(object cell)
+		{
+			Control c = ControlOf(cell);
+			Bitmap bitmap = new Bitmap(c.Width, c.Height);
+			using (Graphics g = Graphics.FromImage(bitmap))
+			{
+				Raise(c, "OnPaint", new PaintEventArgs(g, c.ClientRectangle));
+			}
+			return bitmap;
+		}
+
+		private static bool IsBlack(Bitmap bitmap, int x, int y)
+		{
+			return bitmap.GetPixel(x, y).ToArgb() == Color.Black.ToArgb();
+		}
+
 		private static string[] Texts(Menu.MenuItemCollection items)
 		{
 			string[] texts = new string[items.Count];

@@ -548,7 +548,7 @@ namespace BridaLia
 		private void ArrowHead(bool ADown, Point AStart, PaintEventArgs e)
 		{
 			Point[] fill = new Point[4];
-			if (ADown)
+			if (!ADown)
 			{
 				fill[0] = AStart;
 				fill[1] = new Point(AStart.X, AStart.Y - 3);
