@@ -85,6 +85,30 @@ namespace BridaLia.Tests
 			return null;
 		}
 
+		// Moves the stylus over a cell.
+		private void PointAt(object cell)
+		{
+			Raise(ControlOf(cell), "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
+		}
+
+		private void Type(string keys)
+		{
+			foreach (char key in keys)
+			{
+				Raise(form, "OnKeyPress", new KeyPressEventArgs(key));
+			}
+		}
+
+		private void Press(Keys key)
+		{
+			Raise(form, "OnKeyDown", new KeyEventArgs(key));
+		}
+
+		private object CursorCell()
+		{
+			return FieldOf(form, "FocusedCell");
+		}
+
 		private MenuItem Item(string name)
 		{
 			return (MenuItem)FieldOf(form, name);
@@ -119,6 +143,7 @@ namespace BridaLia.Tests
 		public void StartLoadsShippedCrossword()
 		{
 			Assert.IsFalse(((Panel)FieldOf(form, "paPb")).Visible);
+			Assert.AreEqual(5, ((ProgressBar)FieldOf(form, "pb")).Value, "a step for each place");
 			Assert.AreEqual(14, FieldOf(form, "ColCount"));
 			Assert.AreEqual(14, FieldOf(form, "RowCount"));
 			Assert.AreEqual(14 * 14, ((Array)FieldOf(form, "CWCells")).Length);
@@ -178,6 +203,147 @@ namespace BridaLia.Tests
 			Assert.IsFalse(IsBlack(across, 7, 30), "across: no head below");
 			Assert.IsTrue(IsBlack(down, 25, 11), "down: head below");
 			Assert.IsFalse(IsBlack(down, 30, 7), "down: no head to the right");
+		}
+
+		[Test]
+		public void PointingAtClueShowsHintAndMarksWordUntilTick()
+		{
+			PointAt(Cell(1, 2));
+			Panel hint = (Panel)FieldOf(form, "paHint");
+			Assert.IsTrue(hint.Visible);
+			Assert.AreEqual("A building to live in", ((Label)FieldOf(form, "laHint")).Text);
+			Assert.AreSame(Cell(2, 2), CursorCell());
+			Assert.AreEqual(Color.YellowGreen.ToArgb(), Paint(Cell(2, 2)).GetPixel(2, 2).ToArgb());
+			Assert.AreEqual(Color.Yellow.ToArgb(), Paint(Cell(6, 2)).GetPixel(2, 2).ToArgb());
+			Assert.AreEqual(0, Paint(Cell(3, 3)).GetPixel(2, 2).ToArgb(), "OWL's letters stay unmarked");
+
+			Raise(FieldOf(form, "tiHint"), "OnTick", EventArgs.Empty);
+			Assert.IsFalse(hint.Visible);
+		}
+
+		[Test]
+		public void PointingAtLetterMovesCursorOnlyWithinFocusedWord()
+		{
+			PointAt(Cell(3, 1)); // OWL, down
+			PointAt(Cell(3, 3));
+			Assert.AreSame(Cell(3, 3), CursorCell());
+			PointAt(Cell(4, 2)); // HOUSE's only
+			Assert.AreSame(Cell(3, 3), CursorCell());
+
+			PointAt(Cell(1, 2)); // HOUSE, across
+			PointAt(Cell(5, 2));
+			Assert.AreSame(Cell(5, 2), CursorCell());
+			PointAt(Cell(3, 3)); // OWL's only
+			Assert.AreSame(Cell(5, 2), CursorCell());
+		}
+
+		[Test]
+		public void TypingFillsCursorCellAndMovesOn()
+		{
+			PointAt(Cell(1, 2));
+			Type("h");
+			Assert.AreEqual("H", FieldOf(Cell(2, 2), "Text"));
+			Assert.AreSame(Cell(3, 2), CursorCell());
+			Assert.IsFalse(((Panel)FieldOf(form, "paHint")).Visible);
+		}
+
+		[Test]
+		public void BackspaceMovesCursorBack()
+		{
+			PointAt(Cell(3, 1)); // OWL, down
+			Type("o");
+			Press(Keys.Back);
+			Assert.AreSame(Cell(3, 2), CursorCell());
+		}
+
+		[Test]
+		public void TypingStaysWithinWordAndShowsInCrossingWord()
+		{
+			PointAt(Cell(1, 4)); // LAMP, across
+			Press(Keys.Back);
+			Assert.AreSame(Cell(3, 4), CursorCell(), "Backspace stops on the first letter");
+			Type("1");
+			Assert.AreEqual("", FieldOf(Cell(3, 4), "Text"), "neither a letter nor a space");
+			Assert.AreSame(Cell(3, 4), CursorCell());
+			Type("lamp ");
+			Assert.AreSame(Cell(6, 4), CursorCell(), "typing stops on the last letter");
+			Assert.AreEqual(" ", FieldOf(Cell(6, 4), "Text"));
+
+			PointAt(Cell(3, 1)); // OWL, down, ends in LAMP's L
+			Type("ow");
+			Assert.AreSame(Cell(3, 4), CursorCell());
+			Assert.AreEqual("L", FieldOf(CursorCell(), "Text"));
+		}
+
+		[Test]
+		public void ArrowKeysScrollACellAtATimeWithinTheGrid()
+		{
+			Panel grid = (Panel)FieldOf(form, "paCW");
+			Press(Keys.Up);
+			Press(Keys.Left);
+			Assert.AreEqual(new Point(0, 0), grid.Location);
+			Press(Keys.Right);
+			Press(Keys.Down);
+			Assert.AreEqual(new Point(-50, -50), grid.Location);
+			for (int i = 0; i < 14; i++)
+			{
+				Press(Keys.Right);
+				Press(Keys.Down);
+			}
+			Point end = new Point(form.ClientSize.Width - 700, form.ClientSize.Height - 700);
+			Assert.AreEqual(end, grid.Location);
+			Press(Keys.Up);
+			Press(Keys.Left);
+			Assert.AreEqual(new Point(end.X + 50, end.Y + 50), grid.Location);
+		}
+
+		[Test]
+		public void ZoomResizesCellsOnceAndMovesCheck()
+		{
+			for (int click = 0; click < 2; click++) // the second on the checked item changes nothing
+			{
+				Item("mi100").PerformClick();
+				Assert.AreEqual(new Size(69, 69), ControlOf(Cell(2, 2)).Size);
+				Assert.AreEqual(new Point(70, 70), ControlOf(Cell(2, 2)).Location);
+				Assert.AreEqual(new Size(139, 69), ControlOf(Cell(1, 4)).Size);
+				Assert.AreEqual(14 * 70, ((Panel)FieldOf(form, "paCW")).Width);
+				Assert.IsTrue(Item("mi100").Checked);
+				Assert.IsFalse(Item("mi50").Checked);
+			}
+		}
+
+		[Test]
+		public void AboutTellsNameVersionAndSite()
+		{
+			string text = null;
+			Answer("OK", delegate(Form dialog) { text = (string)FieldOf(dialog, "msgbox_text"); }, null);
+			Item("miAbout").PerformClick();
+			StringAssert.Contains("AltaLor PPC", text);
+			StringAssert.Contains("1.0.1", text);
+			StringAssert.Contains("altalor.com", text);
+		}
+
+		[Test]
+		public void ExitClosesOnlyWhenAnsweredYes()
+		{
+			Answer("No", null, null);
+			Item("miExit").PerformClick();
+			Assert.IsTrue(form.Visible);
+			Answer("Yes", null, null);
+			Item("miExit").PerformClick();
+			Assert.IsTrue(form.IsDisposed);
+		}
+
+		[Test]
+		public void InputPanelKeepsCursorAboveItAndGridWithinWindow()
+		{
+			Panel grid = (Panel)FieldOf(form, "paCW");
+			Microsoft.WindowsCE.Forms.InputPanel panel = (Microsoft.WindowsCE.Forms.InputPanel)FieldOf(form, "inputPanel1");
+			PointAt(Cell(10, 14)); // STAR, on the grid's last row
+			panel.Enabled = true;
+			Assert.LessOrEqual(grid.Top + 14 * 50, form.Height - panel.Bounds.Height);
+			panel.Enabled = false;
+			Assert.AreEqual(form.ClientSize.Height - 14 * 50, grid.Top);
 		}
 
 		// The cell as its own Paint handler draws it.
