@@ -328,7 +328,7 @@ namespace BridaLia
 				{
 					pb.Value = pb.Value + 1;
 					// Атрибуты элемента <StartPlace>
-					bDown = Convert.ToString(xmlPlaces[Place].Attributes.GetNamedItem("down").Value) == "true";
+					bDown = xmlPlaces[Place].Attributes.GetNamedItem("down").Value == "true";
 					XmlNodeList xmlPlacesElements = xmlPlaces[Place].ChildNodes;
 					Size size = new Size(CellSize - 1, CellSize - 1);
 					CWCell myTag = null;
@@ -365,8 +365,8 @@ namespace BridaLia
 
 									myTag.Down = bDown;
 									myTag.Size = new Point(
-										(int)Convert.ToInt16(xmlAttribs.GetNamedItem("width").Value),
-										(int)Convert.ToInt16(xmlAttribs.GetNamedItem("height").Value));
+										Convert.ToInt16(xmlAttribs.GetNamedItem("width").Value),
+										Convert.ToInt16(xmlAttribs.GetNamedItem("height").Value));
 									p.Size = new Size(
 										myTag.Size.X * CellSize - 1, 
 										myTag.Size.Y * CellSize - 1);
@@ -395,8 +395,8 @@ namespace BridaLia
 									p.Paint += new PaintEventHandler(Cell_Paint);
 
 									myTag.Size = new Point(
-										(int)Convert.ToInt16(xmlAttribs.GetNamedItem("width").Value),
-										(int)Convert.ToInt16(xmlAttribs.GetNamedItem("height").Value));
+										Convert.ToInt16(xmlAttribs.GetNamedItem("width").Value),
+										Convert.ToInt16(xmlAttribs.GetNamedItem("height").Value));
 
 									p.Size = new Size(
 										myTag.Size.X * CellSize - 1, 
@@ -661,7 +661,7 @@ namespace BridaLia
 				FocusedCell = FocusedClue.StartCell;
 				MakeFocusedVisible();
 				paHint.BringToFront();
-				laHint.Text = Convert.ToString(cur.Hint);
+				laHint.Text = cur.Hint;
 				CurPix.X = e.X;
 				CurPix.Y = e.Y;
 				CurPix = (sender as Control).PointToScreen(CurPix);
