@@ -941,18 +941,18 @@ namespace BridaLia
 		{
 			if (FocusedCell != null)
 			{
-				Point myDown = new Point(CellSize * FocusedCell.Own.X,
+				Point myCellPos = new Point(CellSize * FocusedCell.Own.X,
 					CellSize * FocusedCell.Own.Y);
 
-				while (ASPosition.X + myDown.X < 0)
+				while (ASPosition.X + myCellPos.X < 0)
 				{
 					ASPosition.X += CellSize;
 				}
-				while (ASPosition.Y + myDown.Y < 0)
+				while (ASPosition.Y + myCellPos.Y < 0)
 				{
 					ASPosition.Y += CellSize;
 				}
-				while (ASPosition.X + myDown.X + CellSize > this.Width)
+				while (ASPosition.X + myCellPos.X + CellSize > this.Width)
 				{
 					ASPosition.X -= CellSize;
 				}
@@ -961,7 +961,7 @@ namespace BridaLia
 				{
 					iAdd = inputPanel1.Bounds.Height;
 				}
-				while (ASPosition.Y + myDown.Y + CellSize > this.Height - iAdd)
+				while (ASPosition.Y + myCellPos.Y + CellSize > this.Height - iAdd)
 				{
 					ASPosition.Y -= CellSize;
 				}
